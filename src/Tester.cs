@@ -46,8 +46,8 @@ namespace Test
 		}
 		public void SleepAndAbort(){
 			SysUt.Sleep(Request.TimeLimit);
-			exec_thr.Abort();
 			res = true;
+			exec_thr.Abort();
 		}
 		public ExecutionRunner()=>InitExecutionRunner();static ExecutionRunner(){
 		}
@@ -98,7 +98,7 @@ namespace Test
 			var pars = new MiscData.ExecParams();
 			pars.ge();
 			pars.SupprIO = true;
-			Script = new Script(Owner.curr_dir + "\\" + Owner.main_fname, pars);
+			Script = new Script(Owner.curr_dir + "/" + Owner.main_fname, pars);
 		}
 		public void OptimizeScript(){
 			int i;
@@ -185,7 +185,7 @@ namespace Test
 		internal bool StartTesting(string test_dir)
 		{
 			curr_dir = test_dir;
-			sfn = test_dir + @"\0.sactd";
+			sfn = test_dir + @"/0.sactd";
 			var res = !File.Exists(sfn);
 			if (res)
 			{
@@ -271,7 +271,7 @@ namespace Test
 					DialogResult answer;
 				
 				{
-					answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"\" + main_fname).Trim('\n')) + ("\n\n\nexp:\n" + exp_opt_code) + ("\n\n\ngot:\n" + str) + "\n\n\nUpdate expected code?", "Wrong code", MessageBoxButtons.YesNoCancel);
+					answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"/" + main_fname).Trim('\n')) + ("\n\n\nexp:\n" + exp_opt_code) + ("\n\n\ngot:\n" + str) + "\n\n\nUpdate expected code?", "Wrong code", MessageBoxButtons.YesNoCancel);
 				}
 					switch (answer) 
 					{
@@ -298,7 +298,7 @@ namespace Test
 					DialogResult answer;
 					
 					{
-						answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"\" + main_fname).Trim('\n')) + ("\n\n\nexp:\n" + exp_opt_code) + ("\n\n\ngot:\n" + str) + "\n", "Wrong code after optimizing", MessageBoxButtons.OKCancel);
+						answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"/" + main_fname).Trim('\n')) + ("\n\n\nexp:\n" + exp_opt_code) + ("\n\n\ngot:\n" + str) + "\n", "Wrong code after optimizing", MessageBoxButtons.OKCancel);
 					}
 					
 
@@ -340,7 +340,7 @@ on_error(error);
 				DialogResult answer;
 				
 				{
-					answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"\" + main_fname).Trim('\n')) + ("\n\n\ncode:\n" + exp_opt_code) + ("\n\n\nerror:\n" + e.ToString()) + "\n\n\nAdd this to expected errors?", "Unexpected Exception", MessageBoxButtons.YesNoCancel);
+					answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"/" + main_fname).Trim('\n')) + ("\n\n\ncode:\n" + exp_opt_code) + ("\n\n\nerror:\n" + e.ToString()) + "\n\n\nAdd this to expected errors?", "Unexpected Exception", MessageBoxButtons.YesNoCancel);
 				}
 				
 				switch (answer) 
@@ -357,7 +357,7 @@ on_error(error);
 				DialogResult answer;
 				
 				{
-					answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"\" + main_fname).Trim('\n')) + ("\n\n\ncode:\n" + exp_opt_code) + ("\n\n\nexp:\n" + exp_comp_err) + ("\n\n\ngot:\n" + ex_text) + ("\n\n\nerror:\n" + e.ToString()) + "\n\n\nAdd this to expected errors?", "Wrong error text", MessageBoxButtons.YesNoCancel);
+					answer = MessageBox.Show(curr_dir + ":\n\n" + ("src:\n" + SysUt.ReadAllText(curr_dir + @"/" + main_fname).Trim('\n')) + ("\n\n\ncode:\n" + exp_opt_code) + ("\n\n\nexp:\n" + exp_comp_err) + ("\n\n\ngot:\n" + ex_text) + ("\n\n\nerror:\n" + e.ToString()) + "\n\n\nAdd this to expected errors?", "Wrong error text", MessageBoxButtons.YesNoCancel);
 				}
 				
 				switch (answer) 
@@ -381,7 +381,7 @@ on_error(error);
 		}
 		internal void Test()
 		{
-			Test(@"TestSuite\TestComp");
+			Test(@"TestSuite/TestComp");
 		}
 		internal override void Test(string dir)
 		{
