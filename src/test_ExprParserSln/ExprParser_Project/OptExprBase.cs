@@ -59,10 +59,7 @@ namespace ExprParser
 		public int npos;
 		public OptExprBase[] subs = new OptExprBase[0];
 
-		protected OptExprBase()
-		{
-		}
-		protected OptExprBase(OptLiteralType kind, int npos, OptExprBase[] subs)
+		protected void Build(OptLiteralType kind, int npos, OptExprBase[] subs)
 		{
 			this.kind = kind;
 			this.npos = npos;
@@ -223,12 +220,6 @@ namespace ExprParser
 	public abstract class OptNExprBase : OptExprBase
 	{
 		public double res;
-		protected OptNExprBase()
-		{
-		}
-		protected OptNExprBase(OptLiteralType kind, int npos, OptExprBase[] subs) : base(kind, npos, subs)
-		{
-		}
 		public override object GetRes()
 		{
 			return res;
@@ -238,12 +229,6 @@ namespace ExprParser
 	public abstract class OptSExprBase : OptExprBase
 	{
 		public string res;
-		protected OptSExprBase()
-		{
-		}
-		protected OptSExprBase(OptLiteralType kind, int npos, OptExprBase[] subs) : base(kind, npos, subs)
-		{
-		}
 		public override object GetRes()
 		{
 			return res;
@@ -254,12 +239,6 @@ namespace ExprParser
 	public abstract class OptOExprBase : OptExprBase
 	{
 		public object res;
-		protected OptOExprBase()
-		{
-		}
-		protected OptOExprBase(OptLiteralType kind, int npos, OptExprBase[] subs) : base(kind, npos, subs)
-		{
-		}
 		public override object GetRes()
 		{
 			return res;

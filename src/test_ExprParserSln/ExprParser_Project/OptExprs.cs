@@ -63,8 +63,9 @@ namespace ExprParser
 	///Positive terms minus negative ones, all numbers
 	public sealed class OptNSumExpr : OptNExprBase
 	{
-		public OptNSumExpr(int npos, OptExprBase[] subs) : base(OptLiteralType.oltNSum, npos, subs)
+		public OptNSumExpr(int npos, OptExprBase[] subs)
 		{
+			Build(OptLiteralType.oltNSum, npos, subs);
 		}
 		protected override void Compute()
 		{
@@ -82,8 +83,9 @@ namespace ExprParser
 	///A sum of numbers, or the concatenation of its positive terms when any value is a string
 	public sealed class OptOSumExpr : OptOExprBase
 	{
-		public OptOSumExpr(int npos, OptExprBase[] subs) : base(OptLiteralType.oltOSum, npos, subs)
+		public OptOSumExpr(int npos, OptExprBase[] subs)
 		{
+			Build(OptLiteralType.oltOSum, npos, subs);
 		}
 		protected override void Compute()
 		{
@@ -106,8 +108,9 @@ namespace ExprParser
 	///Positive factors over negative ones
 	public sealed class OptNMltExpr : OptNExprBase
 	{
-		public OptNMltExpr(int npos, OptExprBase[] subs) : base(OptLiteralType.oltNMlt, npos, subs)
+		public OptNMltExpr(int npos, OptExprBase[] subs)
 		{
+			Build(OptLiteralType.oltNMlt, npos, subs);
 		}
 		protected override void Compute()
 		{
@@ -125,8 +128,9 @@ namespace ExprParser
 	///Its sub-expression, which must be a number or null (0)
 	public sealed class OptDeflyNumExpr : OptNExprBase
 	{
-		public OptDeflyNumExpr(OptExprBase o) : base(OptLiteralType.oltDeflyNum, 0, new[] { o })
+		public OptDeflyNumExpr(OptExprBase o)
 		{
+			Build(OptLiteralType.oltDeflyNum, 0, new[] { o });
 		}
 		protected override bool SubsAreNum => true;
 		protected override void Compute()
@@ -147,8 +151,9 @@ namespace ExprParser
 
 	public sealed class OptToStrExpr : OptSExprBase
 	{
-		public OptToStrExpr(OptExprBase o) : base(OptLiteralType.oltToStr, 0, new[] { o })
+		public OptToStrExpr(OptExprBase o)
 		{
+			Build(OptLiteralType.oltToStr, 0, new[] { o });
 		}
 		protected override void Compute()
 		{
