@@ -49,7 +49,10 @@ namespace Program.Tests
 			Assert.Equal("(x)+(y)", e.ToString());
 			var n = e.Optimize(new HashSet<string> { "x", "y" }, new HashSet<string>());
 			Assert.Equal("((x+%Num))+((y+%Num))", n.DebugStr);
-			Assert.Equal("((x+%Num))+(null)", e.FinalOptimize(new HashSet<string> { "x" }, new HashSet<string>(), new HashSet<string>()).ToString());
+			Assert.Equal(3.0, n.Calc(new Dictionary<string, double> { { "x", 1 }, { "y", 2 } }, svs));
+			var f = e.FinalOptimize(new HashSet<string> { "x" }, new HashSet<string>(), new HashSet<string>());
+			Assert.Equal("((x+%Num))+(null)", f.ToString());
+			Assert.Equal(1.0, f.Calc(new Dictionary<string, double> { { "x", 1 } }, svs));
 			Assert.Throws<ConflictingExprTypesException>(() => n.Optimize(new HashSet<string>(), new HashSet<string> { "x" }));
 			Assert.Throws<ConflictingExprTypesException>(() => Parse("x*2").Optimize(new HashSet<string>(), new HashSet<string> { "x" }));
 		}
@@ -59,7 +62,6 @@ namespace Program.Tests
 		{
 			var e = Parse("x*y");
 			e.ReplaceVar("x", Parse("2+s"));
-			e.ResetCalc();
 			Assert.Equal("(DeflyNum((2)+(s)))*((y+%Num))", e.ToString());
 			Assert.Equal(6.0, e.Calc(new Dictionary<string, double> { { "s", 1 }, { "y", 2 } }, svs));
 		}
@@ -72,7 +74,6 @@ namespace Program.Tests
 			e.Save(new BinaryWriter(stream));
 			stream.Position = 0;
 			var loaded = OptExprWrapper.Load(new BinaryReader(stream));
-			loaded.ResetCalc();
 			Assert.Equal(e.ToString(), loaded.ToString());
 			var vars = new Dictionary<string, double> { { "x", 3 }, { "y", 4 } };
 			Assert.Equal(e.Calc(vars, svs), loaded.Calc(vars, svs));

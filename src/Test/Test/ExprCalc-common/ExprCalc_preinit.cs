@@ -159,6 +159,7 @@ namespace ExprParser
                 Result.o_vars = NewOvarsValues;
                 
                 NewMainProg.ClampLists();
+                Result.ResetCalc();
             }
             return Result;
         }
@@ -247,6 +248,7 @@ namespace ExprParser
                 Result.o_vars = NewOvarsValues;
                 
                 NewMainProg.ClampLists();
+                Result.ResetCalc();
             }
             return Result;
         }
@@ -367,6 +369,7 @@ namespace ExprParser
             Result.n_vars = NewNvarsValues;
             Result.s_vars = NewSvarsValues;
             Result.o_vars = NewOvarsValues;
+            Result.ResetCalc();
             
             return Result;
         }
@@ -526,6 +529,7 @@ namespace ExprParser
             this.o_vars = NewOvarsValues;
             
             NewMainProg.ClampLists();
+            ResetCalc();
         }
         
         ///Заменяет все ссылки на переменную vn на выражение oe (перед вызовом должна идти переменная vn)
