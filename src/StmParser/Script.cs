@@ -203,7 +203,6 @@ namespace StmParser
 			var ec = new ExecutingContext(this);
 			foreach (var stm in blocks[0].stms)
 			{
-				foreach (var e in stm.GetAllExprs()) e.ResetCalc();
 				foreach (var a in stm.GetCalc())
 					if (a != null) a(ec);
 			}
