@@ -1,9 +1,7 @@
 // Stand-in for the PascalABC.NET runtime library, which no package registry serves:
 // only the members that SAC calls, each doing the real work.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Threading;
 
 namespace PABCSystem
@@ -46,24 +44,6 @@ namespace PABCSystem
 		public static int IndexOf<T>(this T[] a, T x)
 		{
 			return Array.IndexOf(a, x);
-		}
-	}
-}
-namespace PABCSystem_implementation______
-{
-	public static class PABCSystem_implementation______
-	{
-		public static void ako(ref StringBuilder sb, string s)
-		{
-			sb.Append(s);
-		}
-		public static void ako<T>(ref HashSet<T> set, T x)
-		{
-			set.Add(x);
-		}
-		public static bool akp<T>(HashSet<T> a, HashSet<T> b)
-		{
-			return a != b;
 		}
 	}
 }

@@ -4,7 +4,6 @@ using System.Linq;
 
 using ExprParser;
 using ExprParser_implementation______;
-using PABCSystem_implementation______;
 
 namespace ExprParser
 {
@@ -502,7 +501,7 @@ namespace ExprParser
                 ovn = OvnItem;
                 if (!(Nvars.Contains(ovn) || a | Svars.Contains(ovn)))
                 {
-                    PABCSystem_implementation______.PABCSystem_implementation______.ako(ref Ovars, ovn);
+                    Ovars.Add(ovn);
                 }
             }
             

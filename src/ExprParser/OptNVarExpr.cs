@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using PABCSystem;
-using PABCSystem_implementation______;
 using System.Text;
 
 namespace ExprParser
@@ -57,9 +55,9 @@ namespace ExprParser
 			var res = "";
 			{
 				var result = new StringBuilder();
-				PABCSystem_implementation______.PABCSystem_implementation______.ako(ref result, "(");
-				PABCSystem_implementation______.PABCSystem_implementation______.ako(ref result, nvn[id]);
-				PABCSystem_implementation______.PABCSystem_implementation______.ako(ref result, "+%Num)");
+				result.Append("(");
+				result.Append(nvn[id]);
+				result.Append("+%Num)");
 				res = result.ToString();
 			}
 			return res;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using PABCSystem;
-using PABCSystem_implementation______;
 
 namespace ExprParser
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PABCSystem;
-using PABCSystem_implementation______;
 using System;
 using System.Linq;
 using System.Text;
@@ -90,9 +89,9 @@ namespace ExprParser
 			var res = "";
 			{
 				var result = new StringBuilder();
-				PABCSystem_implementation______.PABCSystem_implementation______.ako(ref result, "(%UnFixed+");
-				PABCSystem_implementation______.PABCSystem_implementation______.ako(ref result, name);
-				PABCSystem_implementation______.PABCSystem_implementation______.ako(ref result, ")");
+				result.Append("(%UnFixed+");
+				result.Append(name);
+				result.Append(")");
 				res = result.ToString();
 			}
 			return res;

@@ -2,7 +2,6 @@ using ExprParser;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using PABCSystem_implementation______;
 namespace StmParser
 {
 	public sealed class OperRandom : OperStmBase
@@ -34,7 +33,7 @@ namespace StmParser
 			StmBase res = this; //save the link (variables it contains are used a bit different)
 			nvn.Add(vname);
 			svn.Remove(vname);
-			if (PABCSystem_implementation______.PABCSystem_implementation______.akp<string>(ovn, null)) ovn.Remove(vname);
+			if (ovn != null) ovn.Remove(vname);
 			return res;
 		}
 		public override StmBase Optimize(HashSet<string> nvn, HashSet<string> svn)
