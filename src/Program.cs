@@ -4,12 +4,10 @@ using SysUt = PABCSystem.PABCSystem;
 
 namespace Test
 {
-	public delegate void dn();
-
 	public static class Program
 	{
 		///Runs p with a time limit of t ms; true when time ran out. Rethrows p's error as the inner exception
-		public static bool TimedExecute(dn p, int t)
+		public static bool TimedExecute(Action p, int t)
 		{
 			var runner = new ExecutionRunner();
 			runner.Request = new TimedAction(p, t);

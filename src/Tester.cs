@@ -12,11 +12,11 @@ using StringArr = System.Object;
 namespace Test
 {
 	public class TimedAction{
-		public dn Action;
+		public Action Action;
 		public int TimeLimit;
 		public void InitTimedAction(){
 		}
-		public TimedAction( dn _p,  int _t){
+		public TimedAction( Action _p,  int _t){
 			InitTimedAction();
 			Action = _p;
 			TimeLimit = _t;
