@@ -96,7 +96,7 @@ namespace Test
 		}
 		public void BuildScript(){
 			var pars = new MiscData.ExecParams();
-			pars.ge();
+			pars.SetDefaults();
 			pars.SupprIO = true;
 			Script = new Script(Owner.curr_dir + "/" + Owner.main_fname, pars);
 		}

@@ -6,7 +6,7 @@ namespace MiscData
 		public bool SupprIO;
 
 		///Sets every field to its default
-		public void ge()
+		public void SetDefaults()
 		{
 			SupprIO = false;
 		}
