@@ -65,28 +65,13 @@ namespace ExprParser_implementation______
 			this.gsvn = gsvn;
 			this.gnvn = gnvn;
 		}
-		public bool vp(string vn)
+		public bool IsStrVar(string vn)
 		{
 			return gsvn.Contains(vn);
 		}
-		public bool vq(string vn)
+		public bool IsNumVar(string vn)
 		{
 			return gnvn.Contains(vn);
-		}
-	}
-
-	public class FinalVarNameFilter : VarNameFilter
-	{
-		public FinalVarNameFilter(HashSet<string> gsvn, HashSet<string> gnvn) : base(gsvn, gnvn)
-		{
-		}
-		public bool vs(string vn)
-		{
-			return vp(vn);
-		}
-		public bool vt(string vn)
-		{
-			return vq(vn);
 		}
 	}
 }

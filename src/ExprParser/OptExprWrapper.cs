@@ -66,15 +66,15 @@ namespace ExprParser
         public OptExprWrapper Optimize(HashSet<string> gnvn, HashSet<string> gsvn)
         {
             
-            ExprParser_implementation______.VarNameFilter Filter = new ExprParser_implementation______.VarNameFilter(gsvn, gnvn);
+            var Filter = new VarNameFilter(gsvn, gnvn);
             
             
             var NewMainProg = GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
-            if (n_vars_names.Any(Filter.vp))
+            if (n_vars_names.Any(Filter.IsStrVar))
             {
                 throw new ConflictingExprTypesException(typeof(double), typeof(string));
             }
-            if (s_vars_names.Any(Filter.vq))
+            if (s_vars_names.Any(Filter.IsNumVar))
             {
                 throw new ConflictingExprTypesException(typeof(string), typeof(double));
             }
@@ -167,15 +167,15 @@ namespace ExprParser
         public OptExprWrapper FinalOptimize(HashSet<string> gnvn, HashSet<string> gsvn, HashSet<string> govn)
         {
             
-            ExprParser_implementation______.FinalVarNameFilter Filter = new ExprParser_implementation______.FinalVarNameFilter(gsvn, gnvn);
+            var Filter = new VarNameFilter(gsvn, gnvn);
             
             
             var NewMainProg = GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
-            if (n_vars_names.Any(Filter.vs))
+            if (n_vars_names.Any(Filter.IsStrVar))
             {
                 throw new ConflictingExprTypesException(typeof(string), typeof(double));
             }
-            if (s_vars_names.Any(Filter.vt))
+            if (s_vars_names.Any(Filter.IsNumVar))
             {
                 throw new ConflictingExprTypesException(typeof(double), typeof(string));
             }
