@@ -7,8 +7,6 @@ using System.Threading;
 using SysUt = PABCSystem.PABCSystem;
 using System.Windows.Forms;
 using StmParser; using ExprParser;
-using Field = System.Reflection.FieldInfo;
-using StringArr = System.Object;
 namespace Test
 {
 	public class TimedAction{
@@ -121,57 +119,6 @@ namespace Test
 		internal string main_fname;
 		internal string exp_opt_code;//Forbiden to contain '#'
 		internal string exp_comp_err;
-		public static char[] ScratchChars01;
-		public static object[] ScratchObjects01;
-		public static object[] ScratchObjects02;
-		public static object[] ScratchObjects03;
-		public static object[] ScratchObjects04;
-		public static object[] ScratchObjects05;
-		public static object[] ScratchObjects06;
-		public static object[] ScratchObjects07;
-		public static object[] ScratchObjects08;
-		public static object[] ScratchObjects09;
-		public static object[] ScratchObjects10;
-		public static char[] ScratchChars02;
-		public static object[] ScratchObjects11;
-		public static object[] ScratchObjects12;
-		public static object[] ScratchObjects13;
-		public static object[] ScratchObjects14;
-		public static object[] ScratchObjects15;
-		public static char[] ScratchChars03;
-		public static object[] ScratchObjects16;
-		public static object[] ScratchObjects17;
-		public static object[] ScratchObjects18;
-		public static object[] ScratchObjects19;
-		public static object[] ScratchObjects20;
-		public static object[] ScratchObjects21;
-		public static object[] ScratchObjects22;
-		public static object[] ScratchObjects23;
-		public static object[] ScratchObjects24;
-		public static object[] ScratchObjects25;
-		public static char[] ScratchChars04;
-		public static object[] ScratchObjects26;
-		public static object[] ScratchObjects27;
-		public static object[] ScratchObjects28;
-		public static object[] ScratchObjects29;
-		public static object[] ScratchObjects30;
-		public static char[] ScratchChars05;
-		public static object[] ScratchObjects31;
-		public static object[] ScratchObjects32;
-		public static object[] ScratchObjects33;
-		public static object[] ScratchObjects34;
-		public static object[] ScratchObjects35;
-		public static object[] ScratchObjects36;
-		public static object[] ScratchObjects37;
-		public static object[] ScratchObjects38;
-		public static object[] ScratchObjects39;
-		public static object[] ScratchObjects40;
-		public static char[] ScratchChars06;
-		public static object[] ScratchObjects41;
-		public static object[] ScratchObjects42;
-		public static object[] ScratchObjects43;
-		public static object[] ScratchObjects44;
-		public static object[] ScratchObjects45;
 		internal abstract Tester Copy();
 		internal abstract void Test(string dir);
 		public const int TimeToComp = 2000;
@@ -330,9 +277,7 @@ on_error(error);
 		}
 		public string CurrentDir{get=>curr_dir;set=>curr_dir=value;}
 		public string SettingsFileName{get=>sfn;set=>sfn=value;}
-		public string WorkingDirectory{get=>curr_dir;set=>curr_dir=value;}
 		public string ExpectedOptCode{get=>exp_opt_code;set=>exp_opt_code=value;}
-		public string SettingsPath{get=>sfn;set=>sfn=value;}
 		public string MainFileName{get=>main_fname;set=>main_fname=value;}
 		public string ExpectedCompError{get=>exp_comp_err;set=>exp_comp_err=value;}
 		public void HandleUnexpectedException(Exception e){
