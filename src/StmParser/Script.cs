@@ -161,7 +161,7 @@ namespace StmParser
 					var used = stm.GetAllExprs().Where(x => x.DoesUseVar(e.vname)).Select(f.PairWithFilter).ToList();
 					must_stay |= rewritten && used.Count != 0;
 					uses.AddRange(used);
-					rewritten |= e.e.n_vars_names.Any(f.RewritesVariable) || e.e.s_vars_names.Any(f.RewritesVariableAlt) || e.e.o_vars_names.Any(f.RewritesVariableCheck);
+					rewritten |= e.e.n_vars_names.Any(f.RewritesVariable) || e.e.s_vars_names.Any(f.RewritesVariable) || e.e.o_vars_names.Any(f.RewritesVariable);
 					if (stm.DoesRewriteVar(e.vname)) break;
 				}
 				var main = e.e.GetMain();

@@ -11,12 +11,6 @@ namespace StmParser_implementation______
 		public bool RewritesVariable( string vn){
 			return Statement.DoesRewriteVar(vn);
 		}
-		public bool RewritesVariableAlt( string vn){
-			return Statement.DoesRewriteVar(vn);
-		}
-		public bool RewritesVariableCheck( string vn){
-			return Statement.DoesRewriteVar(vn);
-		}
 		public Tuple<StmParser.StmBase,ExprParser.OptExprWrapper> PairWithFilter( ExprParser.OptExprWrapper e){
 			return Tuple.Create(Statement, e);
 		}
