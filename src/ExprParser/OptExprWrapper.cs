@@ -48,15 +48,15 @@ namespace ExprParser
         ///Проверить, используется ли переменная vn в этом выражении
         public bool DoesUseVar(string vn)
         {
-            bool c = false;
-            return n_vars_names.Contains(vn) || c |
-                s_vars_names.Contains(vn) || c |
+            return n_vars_names.Contains(vn) ||
+                s_vars_names.Contains(vn) ||
                 o_vars_names.Contains(vn);
         }
         ///Обновить внутренний MainCalcProc
         public void ResetCalc()
         {
-            MainCalcProc = (Delegate.Combine(GetMain().GetCalc().Cast<Delegate>().ToArray()) as Action) != null ? new CalcHandler((Delegate.Combine(GetMain().GetCalc().Cast<Delegate>().ToArray()) as Action).Invoke) : null;
+            var Combined = Delegate.Combine(GetMain().GetCalc().Cast<Delegate>().ToArray()) as Action;
+            MainCalcProc = Combined != null ? new CalcHandler(Combined.Invoke) : null;
         }
         
         ///Внутренняя заготовка конструктора
@@ -130,7 +130,7 @@ namespace ExprParser
             
             if (NewMainProg.IsSame(GetMain()))
             {
-                Result = this as OptExprWrapper;
+                Result = this;
             }
             else
             {
@@ -218,7 +218,7 @@ namespace ExprParser
             
             if (NewMainProg.IsSame(GetMain()))
             {
-                Result = this as OptExprWrapper;
+                Result = this;
             }
             else
             {
@@ -452,18 +452,14 @@ namespace ExprParser
         ///Выводит выражение в строку
         public override string ToString()
         {
-            string Result = "";
-            Result = GetMain().ToString(n_vars_names, s_vars_names, o_vars_names);
-            
-            return Result;
+            return GetMain().ToString(n_vars_names, s_vars_names, o_vars_names);
         }
         
         ///Заменяет все ссылки на переменную vn на выражение oe. envn esvn и eovn хранят информацию о том, какие переменные в oe имеют тип double, string или object соответственно
         public void ReplaceVar(string vn, OptExprBase oe, string[] envn, string[] esvn, string[] eovn)
         {
-            bool a = false;
             var NewMainProg = GetMain().UnFixVarExprs(n_vars_names, s_vars_names, o_vars_names);
-            NewMainProg = NewMainProg.ReplaceVar(vn, (object)oe.UnFixVarExprs(envn, esvn, eovn) as OptExprBase);
+            NewMainProg = NewMainProg.ReplaceVar(vn, oe.UnFixVarExprs(envn, esvn, eovn) as OptExprBase);
             
             var NewNvars = new HashSet<string>();
             HashSet<string> NewSvars = new HashSet<string>();
@@ -499,7 +495,7 @@ namespace ExprParser
             foreach (var OvnItem in eovn)
             {
                 ovn = OvnItem;
-                if (!(Nvars.Contains(ovn) || a | Svars.Contains(ovn)))
+                if (!(Nvars.Contains(ovn) || Svars.Contains(ovn)))
                 {
                     Ovars.Add(ovn);
                 }
@@ -534,8 +530,7 @@ namespace ExprParser
         ///Заменяет все ссылки на переменную vn на выражение oe (перед вызовом должна идти переменная vn)
         public void ReplaceVar(string vn, OptExprWrapper oe)
         {
-            var obj = this as OptExprWrapper;
-            obj.ReplaceVar(vn, oe.GetMain(), oe.n_vars_names, oe.s_vars_names, oe.o_vars_names);
+            ReplaceVar(vn, oe.GetMain(), oe.n_vars_names, oe.s_vars_names, oe.o_vars_names);
         }
         
         
@@ -613,10 +608,8 @@ namespace ExprParser
         ///Вызвать эту функцию, автоматически передав ей все среды
         public string CalcS(Dictionary<string, double> n_vars, Dictionary<string, string> s_vars)
         {
-            string Result = "";
             StartCalc(n_vars, s_vars);
-            Result = Main.res;
-            return Result;
+            return Main.res;
         }
         
         ///Основное оптимизированное выражение
