@@ -12,11 +12,11 @@ namespace ExprParser_implementation______
         
         public void EnsureNonNullFields()
         {
-            if ((string.IsNullOrEmpty(self)))
+            if (string.IsNullOrEmpty(self))
             {
                 self = "";
             }
-            if ((string.IsNullOrEmpty(str)))
+            if (string.IsNullOrEmpty(str))
             {
                 str = "";
             }
@@ -45,8 +45,7 @@ namespace ExprParser_implementation______
         
         public bool MatchesAt(int a)
         {
-            int a1 = a;
-            return Strings.self[Offset + a1 - 1 - 1] == Strings.str[a1 - 1];
+            return Strings.self[Offset + a - 1 - 1] == Strings.str[a - 1];
         }
         static PairCharMatcher() { }
     }
@@ -57,11 +56,6 @@ namespace ExprParser_implementation______
         public int EndIndex;
         
         public void Reset()
-        {
-            
-        }
-        
-        public void Normalize()
         {
             
         }
@@ -108,7 +102,7 @@ namespace ExprParser_implementation______
         
         public void EnsureText()
         {
-            if ((string.IsNullOrEmpty(text)))
+            if (string.IsNullOrEmpty(text))
             {
                 text = "";
             }
@@ -121,10 +115,7 @@ namespace ExprParser_implementation______
         
         public Tuple<ArithOp, Expr> CreateOpExpr(ExprCoord Coord)
         {
-            ExprCoord CoordCopy = default(ExprCoord);
-            CoordCopy.Reset();
-            CoordCopy = Coord;
-            return Tuple.Create<ArithOp, Expr>(CoordCopy.Operation, ExprParser_implementation______.GetSimpleExpr(text, CoordCopy));
+            return Tuple.Create<ArithOp, Expr>(Coord.Operation, ExprParser_implementation______.GetSimpleExpr(text, Coord));
         }
         
         protected internal SimpleExprSource() => EnsureText();
@@ -158,12 +149,11 @@ namespace ExprParser_implementation______
         
         public void CommitCurrent(ArithOp a)
         {
-            ArithOp a1 = a;
             curr.EndIndex = Counter.Value - 1;
             Coords.Add(curr);
             Counter.Value = Counter.Value + 1;
             curr.StartIndex = Counter.Value;
-            curr.Operation = a1;
+            curr.Operation = a;
         }
         static CoordRecorder() { }
     }
