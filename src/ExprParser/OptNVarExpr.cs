@@ -27,7 +27,7 @@ namespace ExprParser
 
 		public override bool IsSame(IOptExpr oe)
 		{
-			return oe is OptNVarExpr && (oe is OptNVarExpr v && v.id == id);
+			return oe is OptNVarExpr v && v.id == id;
 		}
 
 		public void Calc()

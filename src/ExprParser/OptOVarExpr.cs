@@ -26,7 +26,7 @@ namespace ExprParser
 
 		public override bool IsSame(IOptExpr oe)
 		{
-			return oe is OptOVarExpr && (oe is OptOVarExpr v && v.id == id);
+			return oe is OptOVarExpr v && v.id == id;
 		}
 
 		public void Calc()

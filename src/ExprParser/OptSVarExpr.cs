@@ -27,7 +27,7 @@ namespace ExprParser
 
 		public override bool IsSame(IOptExpr oe)
 		{
-			return oe is OptSVarExpr && (oe is OptSVarExpr v && v.id == id);
+			return oe is OptSVarExpr v && v.id == id;
 		}
 
 		public void Calc()

@@ -77,7 +77,7 @@ namespace ExprParser
 
 		public override bool IsSame(IOptExpr oe)
 		{
-			return oe is UnOptVarExpr && (oe is UnOptVarExpr v && v.name == name);
+			return oe is UnOptVarExpr v && v.name == name;
 		}
 
 		protected internal UnOptVarExpr()
