@@ -99,15 +99,8 @@ namespace Test
 			Script = new Script(Owner.curr_dir + "/" + Owner.main_fname, pars);
 		}
 		public void OptimizeScript(){
-			int i;
-			int count=10;
-			i=1;
-			if(!(i>count))while(true)
-			{
+			for (int i = 1; i <= 10; ++i)
 				Script.Optimize();
-				if(i >= count)break;
-				++i;
-			}
 		}
 		public ScriptCompiler()=>InitScriptCompiler();static ScriptCompiler(){
 		}
@@ -140,10 +133,8 @@ namespace Test
 				int threads_c = 0;
 				done_obj.done = 0;
 				done_obj.done_lock = new object();
-				string dir;
-				foreach (var folder in Directory.EnumerateDirectories(curr_dir))
+				foreach (var dir in Directory.EnumerateDirectories(curr_dir))
 				{
-					dir = folder;
 					var p = new DirectoryJob();
 					p.Counter = done_obj;
 					p.dir = dir;
@@ -196,7 +187,6 @@ namespace Test
 		internal Script TemplatedCompile()
 		{
 			Script res = null;
-			Action<Exception> on_error = HandleUnexpectedException;
 			try
 			{
 				var temp_sb = new ScriptCompiler();
@@ -208,8 +198,8 @@ namespace Test
 				string str = temp_sb.Script.ToString().Replace("#", "\\#");
 				str = str.TrimEnd('\n');
 				if (exp_opt_code == null)
-				{var str_res159 = "\n #ExpOptCode\n" + str + "\n"; 
-					File.AppendAllText(sfn, str_res159);
+				{
+					File.AppendAllText(sfn, "\n #ExpOptCode\n" + str + "\n");
 					SysUt.Writeln(string.Format("Warning! .sactd updated for {0}", curr_dir));
 					exp_opt_code = str;
 				}
@@ -267,7 +257,7 @@ namespace Test
 			}
 			catch (Exception error)
 			{
-on_error(error);
+				HandleUnexpectedException(error);
 }
 			
 			return res;

@@ -7,10 +7,8 @@ namespace StmParser
     {
         public static void Create(StmBlock bl, string[] par)
         {
-			var curr ="";
-            foreach (var el in par.Skip(1))
+            foreach (var curr in par.Skip(1))
             {
-                curr = el;
                 var opt_expr = ((OptExprWrapper.FromExpr(Expr.FromString(curr), null)
                     .GetMain()).Optimize() as OptExprBase);
                 if (!(opt_expr is IOptLiteralExpr))

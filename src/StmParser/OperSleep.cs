@@ -2,7 +2,6 @@ using ExprParser;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Numerics;
 
 namespace StmParser
 {
