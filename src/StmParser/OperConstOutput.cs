@@ -49,10 +49,7 @@ namespace StmParser
 		}
 		public override String ToString()
 		{
-			string res = "";
-			res = String.Format("Output \"{0}\" //Const", Text);
-			return
-				res;
+			return String.Format("Output \"{0}\" //Const", Text);
 		}
 		protected internal OperConstOutput()=>InitConstOutput();
 		static OperConstOutput(){

@@ -74,10 +74,7 @@ namespace StmParser
 
 		public override String ToString()
 		{
-			string res = "";
-			res = String.Format("Output {0}", Value);
-			return
-				res;
+			return String.Format("Output {0}", Value);
 		}
 		protected internal OperOutput()=>InitOutput();static OperOutput(){
 		}

@@ -79,10 +79,7 @@ namespace StmParser
 
 		public override String ToString()
 		{
-			string res = "";
-			res = String.Format("Random {0} //Const", vname);
-			return
-				res;
+			return String.Format("Random {0} //Const", vname);
 		}
 		protected internal OperRandom()=>InitRandom();static OperRandom(){
 		}

@@ -87,9 +87,7 @@ namespace StmParser
 
 		public override String ToString()
 		{
-			string res = "";
-			res = String.Format("Sleep {0}", Duration);
-			return res;
+			return String.Format("Sleep {0}", Duration);
 		}
 		protected internal OperSleep()=>InitSleep();
 		static OperSleep(){
