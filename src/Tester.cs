@@ -189,13 +189,13 @@ namespace Test
 			Script res = null;
 			try
 			{
-				var temp_sb = new ScriptCompiler();
-				temp_sb.Owner = this;
-				if (Program.TimedExecute(temp_sb.BuildScript, TimeToComp))
+				var compiler = new ScriptCompiler();
+				compiler.Owner = this;
+				if (Program.TimedExecute(compiler.BuildScript, TimeToComp))
 				{
 					throw new TesterException(string.Format(@"{0}: Error, compiling took too long!{1}", curr_dir, '\n'));
 				}
-				string str = temp_sb.Script.ToString().Replace("#", "\\#");
+				string str = compiler.Script.ToString().Replace("#", "\\#");
 				str = str.TrimEnd('\n');
 				if (exp_opt_code == null)
 				{
@@ -223,12 +223,12 @@ namespace Test
 							break;
 					}
 				}
-				if (Program.TimedExecute(temp_sb.OptimizeScript, TimeToComp))
+				if (Program.TimedExecute(compiler.OptimizeScript, TimeToComp))
 				{
 
 					throw new TesterException(string.Format(@"{0}: Error, optimizing took too long!{1}", curr_dir, '\n'));
 				}
-				string sv = temp_sb.Script.ToString().Replace("#", "\\#");
+				string sv = compiler.Script.ToString().Replace("#", "\\#");
 				str = sv.TrimEnd('\n');
 				if (str != exp_opt_code)
 				{
@@ -246,7 +246,7 @@ namespace Test
 							break;
 					}
 				}
-				res = temp_sb.Script;
+				res = compiler.Script;
 				if (exp_comp_err!=null){
 					throw new TesterException(string.Format(@"{0}: Error, expected error not found{1}", curr_dir, '\n'));
 				}
