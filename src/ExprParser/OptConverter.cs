@@ -42,9 +42,8 @@ namespace ExprParser
 			res.n_vars = new double[0];
 			res.s_vars = new string[0];
 			res.o_vars = new object[names.Count];
-			res = res.Optimize(new HashSet<string>(), new HashSet<string>());
-			res.ResetCalc();
-			return res;
+			res.ResetCalc();//Optimize returns res itself when nothing changes, and resets any new wrapper
+			return res.Optimize(new HashSet<string>(), new HashSet<string>());
 		}
 	}
 }
